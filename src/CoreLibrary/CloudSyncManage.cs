@@ -63,7 +63,7 @@ namespace vPOSRetailLibrary.CoreLibrary
 			displaySyncstatus?.Invoke($"連線中...");
 			// Each request sends only rows changed since the local table's latest "updated" value.
 			// Millisecond precision keeps the cutoff exact.
-			var items = await GetDataAsync<Collection<TcItem>>($"SyncItem/{Cmpy_Id}/{ItemLastTime.ToString("yyyy-MM-dd HH:mm:ss.fff")}");
+			var items = await GetDataAsync<Collection<TcItems>>($"SyncItem/{Cmpy_Id}/{ItemLastTime.ToString("yyyy-MM-dd HH:mm:ss.fff")}");
 			displaySyncstatus?.Invoke($"更新品項中,總共{items?.Count}筆...");
 			dm.UpdatecItem(items);
 			displaySyncstatus?.Invoke($"更新品項完成,總共{items?.Count}筆...");

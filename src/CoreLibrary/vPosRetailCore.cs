@@ -323,7 +323,7 @@ namespace vPOSRetailLibrary.CoreLibrary
         {
             if (Devicemanage != null)
             {  
-                CloudSyncmanage?.SyncDataAsync(DBBase, Devicemanage.CmpyId, CoreUIDelegates?.DisplaySyncstatus);
+                await (CloudSyncmanage?.SyncDataAsync(DBBase, Devicemanage.CmpyId, CoreUIDelegates?.DisplaySyncstatus) ?? Task.CompletedTask);
             }
         }
         #endregion

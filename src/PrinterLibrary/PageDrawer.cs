@@ -110,7 +110,7 @@ namespace vPOSRetailLibrary.PrinterLibrary
 			Canvas.StrokeColor = Colors.Black;
 			Canvas.StrokeSize = 1;
 			Canvas.StrokeDashPattern = strokeDashPattern;
-			Canvas.DrawLine(PosX1, PosY1, PosX2, PosY2);
+			Canvas.DrawLine(PosX1 + x, PosY1 + y, PosX2 + x, PosY2 + y);
 		}
 		public void DrawDashLine(float PosX1, float PosY1, float PosX2, float PosY2, float x = 0, float y = 0)
 		{
