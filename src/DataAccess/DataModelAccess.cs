@@ -22,8 +22,8 @@ namespace vPOSCoreDataAccess
 			db.Execute(
 				("create table if not exists cItem (ItemId text primary key, iName text, iType integer, iUnit text, iPriceBase real, updated text)", []),
 				("create table if not exists cUnit (UnitId text primary key, uName text, updated text)", []),
-				("create table if not exists cUnitMember (UnitMemberId text primary key, UnitId text, umName text, umType text, umTel text, updated text)", []),
-				("create table if not exists cOffers (OffersId text primary key, oName text, oPrice real, updated text)", []),
+				("create table if not exists cUnitMember (UnitMemberId text primary key, umName text, umType text, umTel text, updated text)", []),
+				("create table if not exists cOffers (OffersId text primary key, oName text, updated text)", []),
 				("create table if not exists cOrderMark (DateNumber integer primary key, rMark integer)", []),
 				("create table if not exists Receipt (ReceiptId text primary key, rDate text, rMark integer, rNumber text, rType integer, rTradUser text, rTaxNumber text, rCheckout integer, rCheckoutTime text, rItemCount integer, rTotalQty integer, rTotalAmount real, updater text, updated text)", []),
 				("create table if not exists ReceiptDetail (ReceiptDetailId text primary key, ReceiptId text, ItemId text, rdSort integer, rdPrice real, rdQuantity integer)", []));

@@ -32,7 +32,6 @@ namespace vPOSCoreDataAccess.ObjectLayer.Schema
 	public class TcUnitMember
 	{
 		public string UnitMemberId { get; set; } = "";
-		public string UnitId { get; set; } = "";
 		public string umName { get; set; } = "";
 		public string umType { get; set; } = "";
 		public string? umTel { get; set; }
@@ -46,7 +45,6 @@ namespace vPOSCoreDataAccess.ObjectLayer.Schema
 	{
 		public string OffersId { get; set; } = "";
 		public string oName { get; set; } = "";
-		public double oPrice { get; set; }
 		public DateTime updated { get; set; }
 	}
 
