@@ -23,11 +23,14 @@ namespace vPOSRetailLibrary.Tests
 		{
 			using var one = Preview(1);
 			using var three = Preview(3);
+			// 120 lines run past the 7200 px canvas, which is kept to its full height.
+			using var tall = Preview(120);
 
 			Assert.Equal(576, one.Width);
 			Assert.Equal(576, three.Width);
 			// Each item line adds its name row (36) and its price row (30).
 			Assert.Equal(2 * 66, three.Height - one.Height);
+			Assert.Equal(7200, tall.Height);
 			Assert.Equal(SKColors.White, one.GetPixel(2, one.Height - 2));
 			Assert.Contains(Enumerable.Range(0, 576), x => one.GetPixel(x, 30) != SKColors.White);
 		}

@@ -189,6 +189,7 @@ namespace vPOSRetailLibrary.CoreLibrary
 				Orders.Remove(_currentOrder);
 				_currentOrder = null;
 				_currentOrderDetail = null;
+				return true;
 			}
 			return false;
 		}

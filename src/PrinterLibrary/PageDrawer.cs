@@ -89,8 +89,8 @@ namespace vPOSRetailLibrary.PrinterLibrary
 			var size = Canvas.GetStringSize(text, _font, FontSize);
 			// The font is scaled so the measured width matches the target width. For example, text
 			// measuring 200 wide at size 20 with width 100 gets size 10. The returned Y advances
-			// by that new size. Empty text measures 0 wide, which makes this a division by zero.
-			var returnY = PosY + (Canvas.FontSize = FontSize * width / size.Width);
+			// by that new size. Empty text measures 0 wide and keeps FontSize.
+			var returnY = PosY + (Canvas.FontSize = (size.Width > 0) ? FontSize * width / size.Width : FontSize);
 			Canvas.DrawString(text, PosX + x, PosY + y, HorizontalAlignment.Left);
 			return returnY;
 		}

@@ -105,10 +105,12 @@ namespace vPOSRetailLibrary.PrinterLibrary
 				new System.Drawing.Printing.PrintDocument())
 			{
 				pd.PrinterSettings.PrinterName = PrinterName;
+				// The receipt rows printed on earlier pages.
+				int printedY = 0;
 				pd.PrintPage += (sender, e) =>
 				{
-					// The receipt is drawn again for every printed page. It is drawn 1:1 in pixels
-					// and always fits one page, so HasMorePages stays false.
+					// The receipt is drawn again for every printed page. It is drawn 1:1 in printer
+					// pixels, and each page takes the next rows that fit its printable height.
 					byte[] bytes = DrawReceipt();
 
 					using var ms = new MemoryStream(bytes);
@@ -121,12 +123,16 @@ namespace vPOSRetailLibrary.PrinterLibrary
 					e.Graphics.SmoothingMode =
 						System.Drawing.Drawing2D.SmoothingMode.HighQuality;
 
+					e.Graphics.PageUnit = System.Drawing.GraphicsUnit.Pixel;
+					int rows = Math.Min((int)(e.PageSettings.PrintableArea.Height * e.Graphics.DpiY / 100), img.Height - printedY);
+
 					e.Graphics.DrawImage(img,
-						new System.Drawing.RectangleF(0, 0, img.Width, img.Height),
-						new System.Drawing.RectangleF(0, 0, img.Width, img.Height),
+						new System.Drawing.RectangleF(0, 0, img.Width, rows),
+						new System.Drawing.RectangleF(0, printedY, img.Width, rows),
 						System.Drawing.GraphicsUnit.Pixel);
 
-					e.HasMorePages = false;
+					printedY += rows;
+					e.HasMorePages = printedY < img.Height;
 				};
 
 				pd.Print();
@@ -192,8 +198,9 @@ namespace vPOSRetailLibrary.PrinterLibrary
 		{
 			using SKImage fullImage = context.SKImage;
 
-			// The crop keeps the top targetHeight rows of the full-height canvas.
-			var cropRect = new SKRectI(0, 0, width, targetHeight);
+			// The crop keeps the top targetHeight rows of the full-height canvas, and all of it when
+			// the content runs past its bottom.
+			var cropRect = new SKRectI(0, 0, width, Math.Min(targetHeight, fullImage.Height));
 
 			using SKImage cropped = fullImage.Subset(cropRect);
 
