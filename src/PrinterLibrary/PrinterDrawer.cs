@@ -62,7 +62,7 @@ namespace vPOSRetailLibrary.PrinterLibrary
 		public List<(
 			string name,
 			string c1,
-			double qusntity,
+			double quantity,
 			double price
 			)
 		> items { get; private set; }
@@ -80,7 +80,7 @@ namespace vPOSRetailLibrary.PrinterLibrary
 			List<(
 				string name,
 				string c1,
-				double qusntity, double price
+				double quantity, double price
 				)
 			> items
 			)
@@ -95,8 +95,7 @@ namespace vPOSRetailLibrary.PrinterLibrary
 
 		public byte[] PreView()
 		{
-			byte[] bytes = DrawReceipt();
-			return bytes;
+			return DrawReceipt();
 		}
 
 		public void PrintToWindowsPrinter()
@@ -148,7 +147,7 @@ namespace vPOSRetailLibrary.PrinterLibrary
 				true, true);
 			var drawY = 0.0f;
 			var pageDrawer = PageDrawer.Create(context.Canvas,
-				new RectF(0, 0, 576, 7200),
+				new RectF(0, 0, ThermalPrinterWidthPx, MaxCanvasHeightPx),
 				Colors.White);
 
 
@@ -176,7 +175,7 @@ namespace vPOSRetailLibrary.PrinterLibrary
 				}
 				// Right alignment anchors at x=566, which leaves a 10 px margin matching the
 				// divider lines.
-				drawY = pageDrawer.DrawString($"{o.qusntity} x ${o.price:N0} = ${o.qusntity * o.price:N0}", 566, drawY, DefaultFontSize, false, 0, 0, HorizontalAlignment.Right);
+				drawY = pageDrawer.DrawString($"{o.quantity} x ${o.price:N0} = ${o.quantity * o.price:N0}", 566, drawY, DefaultFontSize, false, 0, 0, HorizontalAlignment.Right);
 			}
 			//---------------------
 			drawY += 10;
