@@ -212,7 +212,7 @@ namespace vPOSRetailLibrary.CoreLibrary
 						_currentOrderDetail = null;
 						// The invoice number keeps its 2-character prefix and increments the
 						// 8-digit remainder. For example, "AB00000099" becomes "AB00000100".
-						int cNumberInt =PioLibraryCore.ParentSys.ToInt32((object)CurrentInvoiceNumber.Substring(2));
+						int cNumberInt =PioLibraryCore.ParentSys.ToInt32(CurrentInvoiceNumber.Substring(2));
 						cNumberInt++;
 						CurrentInvoiceNumber= CurrentInvoiceNumber.Substring(0, 2)+cNumberInt.ToString().PadLeft(8, '0') ;
 					}

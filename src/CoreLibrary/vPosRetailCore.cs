@@ -18,7 +18,7 @@ namespace vPOSRetailLibrary.CoreLibrary
         public static IServiceCollection AddvPOSRetailLibrary(this IServiceCollection services)
         {
             // CloudSyncManage
-            services.AddHttpClient("CloudSyncClient", c => { c.BaseAddress = new Uri(CloudSyncManage.BasicURL); });
+            services.AddHttpClient(CloudSyncManage.httpClientName, c => { c.BaseAddress = new Uri(CloudSyncManage.BasicURL); });
             // All managers are singletons, so vPosRetailCore resolving them on every property
             // access always gets the same instance and the same current order.
             services.AddSingleton<ICloudSyncManage, CloudSyncManage>();
