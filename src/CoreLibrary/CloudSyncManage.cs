@@ -30,20 +30,18 @@ namespace vPOSRetailLibrary.CoreLibrary
 		public async Task<T> HttpClientPost<T>(string subUrl, T Post)
 		{
 			//----------------
-			var response = await _http.PostAsJsonAsync<T>($"{subUrl}",Post);
+			var response = await _http.PostAsJsonAsync<T>(subUrl,Post);
 			//-------------------
 			if (response.IsSuccessStatusCode)
 			{
-				T data = await response.Content.ReadFromJsonAsync<T>();
-				return data;
+				return await response.Content.ReadFromJsonAsync<T>();
 			}
 			return default(T);
 		}
 		public async Task<T> GetDataAsync<T>(string subUrl)
 		{
 			// Unlike the POST helper, a failing status throws here.
-			T data = await _http.GetFromJsonAsync<T>($"{subUrl}");
-			return data;
+			return await _http.GetFromJsonAsync<T>(subUrl);
 		}
 
 		public async Task SyncDataAsync(IDataBase DBBase, string Cmpy_Id,DisplaySyncStatus displaySyncstatus)
@@ -95,7 +93,7 @@ namespace vPOSRetailLibrary.CoreLibrary
 			if (displaySyncstatus is not null)
 			{
 				// An empty status clears the sync row once all four tables are done.
-				displaySyncstatus(""); // clear the sync row
+				displaySyncstatus("");
 			}
 
 		}

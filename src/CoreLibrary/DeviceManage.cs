@@ -26,7 +26,7 @@ namespace vPOSRetailLibrary.CoreLibrary
 
 			if (appconfig.device == null ||appconfig.device.DeviceID=="")
 			{
-				ds = await CloudSync.HttpClientPost<DeviceStatus>($"Register", appconfig.device);
+				ds = await CloudSync.HttpClientPost<DeviceStatus>("Register", appconfig.device);
 			}
 			else
 			{
